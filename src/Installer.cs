@@ -61,11 +61,16 @@ namespace Ixlano.Library
             string destinationPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"libpthread.dll");
             MemoryStream memoryStream = new MemoryStream(buffer);
             FileStream fileStream = File.Create(destinationPath);
-            memoryStream.Seek(0, SeekOrigin.Begin);
-            memoryStream.CopyTo(fileStream);
-
-            fileStream.Close();
-            fileStream.Dispose();
+            try
+            {
+                memoryStream.Seek(0, SeekOrigin.Begin);
+                memoryStream.CopyTo(fileStream);
+            }
+            finally
+            {
+                fileStream.Close();
+                fileStream.Dispose();
+            }
             memoryStream.Close();
             memoryStream.Dispose();
         }
