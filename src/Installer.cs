@@ -28,7 +28,7 @@ namespace Ixlano.Library
                 throw new Exception("The Ixlano.Library.Installer is only available in Admin mode.");
             }
 
-            ArchitectureType _architecture = architecture;
+            ArchitectureType targetArchitecture = architecture;
             // NotSet follows the process bitness, not the OS, so a 32-bit process on 64-bit
             // Windows gets the Win32 copy, since a native DLL must match the process that loads
             // it.
@@ -36,16 +36,16 @@ namespace Ixlano.Library
             {
                 if (Environment.Is64BitProcess)
                 {
-                    _architecture = ArchitectureType.x64;
+                    targetArchitecture = ArchitectureType.x64;
                 }
                 else
                 {
-                    _architecture = ArchitectureType.Win32;
+                    targetArchitecture = ArchitectureType.Win32;
                 }
             }
 
             byte[] buffer = null;
-            switch (_architecture)
+            switch (targetArchitecture)
             {
                 case ArchitectureType.Win32:
                     buffer = Resources.libpthread_X86;
